@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SolvaRel.SimpleFileBrowser.Scripts
+{
+	public class DemoCaller : MonoBehaviour
+	{
+		private void Start()
+		{
+		}
+
+		public void OpenFileBrowser()
+		{
+			this.OpenFileBrowser(FileBrowserMode.Load);
+		}
+
+		private void OpenFileBrowser(FileBrowserMode fileBrowserMode)
+		{
+			// Created as a child of this object, so it follows this object's lifetime.
+			GameObject gameObject = Object.Instantiate<GameObject>(this.FileBrowserPrefab, base.transform);
+			gameObject.name = "FileBrowser";
+			FileBrowser component = gameObject.GetComponent<FileBrowser>();
+			component.SetupFileBrowser(ViewMode.Landscape, "", "Canvas");
+			// Only png, jpg and jpeg files are offered for selection.
+			component.OpenFilePanel(new string[]
+			{
+				"png",
+				"jpg",
+				"jpeg"
+			});
+			// The selected path is only written to the log.
+			component.OnFileSelect += this.LoadFileUsingPath;
+		}
+
+		private void LoadFileUsingPath(string path)
+		{
+			Debug.Log("Loading " + path);
+		}
+
+		public GameObject FileBrowserPrefab;
+	}
+}
