@@ -269,8 +269,10 @@ public static class Host
 
 	static void show(GameObject g)
 	{
+		if (g == null || !g.activeSelf)
+			return;
 		Canvas canvas = g.GetComponent<Canvas>();
-		if (g == null || !g.activeSelf || canvas != null && !canvas.enabled)
+		if (canvas != null && !canvas.enabled)
 			return;
 		if (canvas != null)
 			Console.WriteLine("[" + g.name + "]");
