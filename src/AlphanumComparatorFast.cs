@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Numerics;
 
 /// <summary>
 /// Orders strings so embedded numbers compare by value, e.g. "img2" before "img10". A null or
@@ -82,9 +83,8 @@ public class AlphanumComparatorFast : IComparer
 
             if (char.IsDigit(space1[0]) && char.IsDigit(space2[0]))
             {
-                // int.Parse throws on a digit run longer than int can hold, such as eleven nines.
-                int thisNumericChunk = int.Parse(str1);
-                int thatNumericChunk = int.Parse(str2);
+                BigInteger thisNumericChunk = BigInteger.Parse(str1);
+                BigInteger thatNumericChunk = BigInteger.Parse(str2);
                 result = thisNumericChunk.CompareTo(thatNumericChunk);
             }
             else

@@ -12,5 +12,6 @@ public class AlphanumComparatorFastTests
 		Array.Sort(names, new AlphanumComparatorFast());
 		Assert.Equal(new[] { "img1", "img2", "img10" }, names);
 		Assert.True(new AlphanumComparatorFast().Compare("a1", "a1b") < 0);
+		Assert.True(new AlphanumComparatorFast().Compare("photo99999999999", "photo100000000000") < 0);
 	}
 }
