@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Xml.Serialization;
@@ -643,13 +644,13 @@ public class GameManager : MonoBehaviour {
 			currentBack = cardBacks[UnityEngine.Random.Range(1,cardBacks.Count)];
 		}
 		
-		currentTheme.pictures.Sort();
+		currentTheme.pictures = currentTheme.pictures.OrderBy(x => UnityEngine.Random.Range(0f,1f)).ToList();
 		// Adding the same first rows*columns/2 pictures twice gives every picture exactly two
 		// cards. For example, a 3x4 board takes pictures 0 to 5, which makes 12 cards. The theme
 		// must therefore hold at least half as many pictures as there are cards.
 		temp.AddRange(currentTheme.pictures.GetRange(0,Mathf.RoundToInt((rows*columns)/2)));
 		temp.AddRange(currentTheme.pictures.GetRange(0,Mathf.RoundToInt((rows*columns)/2)));
-		temp.Sort();
+		temp = temp.OrderBy(x => UnityEngine.Random.Range(0f,1f)).ToList();
 		
 		foreach(Picture pic in temp){
 			GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/card"));
@@ -673,7 +674,7 @@ public class GameManager : MonoBehaviour {
 		secondCard = turnedCard;
 		cardsLocked = true;
 		
-		StartCoroutine(checkCardsRoutine());
+		StartCoroutine("checkCardsRoutine");
 	}
 	
 	IEnumerator checkCardsRoutine(){
@@ -789,6 +790,12 @@ public class GameManager : MonoBehaviour {
 	}
 	
 	void returnToMenu(){
+		// A pair still being checked and the timer belong to the board that is wiped here.
+		StopCoroutine("checkCardsRoutine");
+		firstCard = null;
+		secondCard = null;
+		cardsLocked = false;
+		gameOn = false;
 		sound.StopMusic();
 		sound.StopSfx();
 		wipeBoard();

@@ -13,9 +13,7 @@ public class Picture : System.IComparable<Picture>
 		}
 		else
 		{
-			// The integer overload excludes the upper bound, so each comparison returns -1, 0 or 1
-			// at random and sorting shuffles the order.
-			result = Random.Range(-1, 2);
+			result = string.CompareOrdinal(key, other.key);
 		}
 		return result;
 	}

@@ -126,11 +126,20 @@ public class GameJobsTests : GameTest
 		run("tap startBtn", "slide menuSlider 0.9");
 		Assert.Equal(12, cards().Length);
 		Assert.Equal(0, find<Slider>("menuSlider").value);
-		run("slide menuSlider 0.95");
+		int[][] pairs = GameTest.pairs();
+		run("card " + pairs[0][0], "card " + pairs[0][1], "slide menuSlider 0.95");
+		string timer = find<Text>("timer").text;
+		run("wait 2.5");
 		Assert.True(find<Canvas>("menuScreen").enabled);
 		Assert.False(find<Canvas>("sideBar").enabled);
 		Assert.Empty(cards());
 		Assert.False(SoundManager.instance.musicSource.isPlaying);
+		// The pair that was being checked and the timer stopped with the board.
+		Assert.False(find<Canvas>("congratScreen").enabled);
+		Assert.Equal(timer, find<Text>("timer").text);
+		run("tap startBtn", "card 1", "wait 0.5");
+		Assert.Contains("card 1: up", show());
+		Assert.True(find<Slider>("menuSlider").interactable);
 	}
 
 	[Fact]

@@ -20,6 +20,7 @@ namespace UnityEngine
 			public IEnumerator body;
 			public int frame;
 			public float until;
+			public string name;
 		}
 
 		internal static IEnumerable<GameObject> scene() => roots.ToList().SelectMany(g => g.walk(false));
@@ -78,11 +79,13 @@ namespace UnityEngine
 					m.send(message);
 		}
 
-		internal static Coroutine start(MonoBehaviour owner, IEnumerator body)
+		internal static Coroutine start(MonoBehaviour owner, IEnumerator body, string name = null)
 		{
-			advance(new Routine { owner = owner, body = body });
+			advance(new Routine { owner = owner, body = body, name = name });
 			return new Coroutine();
 		}
+
+		internal static void stop(MonoBehaviour owner, string name) => routines.RemoveAll(r => r.owner == owner && r.name == name);
 
 		static void advance(Routine r)
 		{

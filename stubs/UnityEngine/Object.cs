@@ -167,8 +167,10 @@ namespace UnityEngine
 		internal bool started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Engine.start(this, routine);
+		public Coroutine StartCoroutine(string methodName) => Engine.start(this, (IEnumerator)send(methodName), methodName);
+		public void StopCoroutine(string methodName) => Engine.stop(this, methodName);
 
-		internal void send(string message, params object[] args) =>
+		internal object send(string message, params object[] args) =>
 			GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, BindingFlags.DoNotWrapExceptions, null, args, null);
 	}
 
