@@ -20,6 +20,7 @@ public class SoundManager : MonoBehaviour
 			if (flag2)
 			{
 				global::UnityEngine.Object.Destroy(base.gameObject);
+				return;
 			}
 		}
 		global::UnityEngine.Object.DontDestroyOnLoad(base.gameObject);

@@ -35,6 +35,8 @@ public class VelroRo : MonoBehaviour
         {
             transform.position = initialPos;
             transform.eulerAngles = initialAngle;
+            rb.velocity = Vector2.zero;
+            rb.angularVelocity = 0;
         }
     }
 

@@ -28,6 +28,7 @@ namespace UnityEngine
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity;
+		public float angularVelocity;
 		HashSet<BoxCollider2D> inside = new HashSet<BoxCollider2D>();
 
 		public void AddForce(Vector2 force) => velocity += force * Time.deltaTime;
