@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using UnityEngine;
 
 public class Picture : System.IComparable<Picture>
 {
