@@ -9,21 +9,19 @@ public class SoundManager : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		bool flag = SoundManager.instance == null;
-		if (flag)
+		if (SoundManager.instance == null)
 		{
 			SoundManager.instance = this;
 		}
 		else
 		{
-			bool flag2 = SoundManager.instance != this;
-			if (flag2)
+			if (SoundManager.instance != this)
 			{
-				global::UnityEngine.Object.Destroy(base.gameObject);
+				Destroy(this.gameObject);
 				return;
 			}
 		}
-		global::UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
+		DontDestroyOnLoad(this.gameObject);
 		this.soundOnIcon = GameObject.Find("soundOnIcon").GetComponent<Image>();
 		this.musicOffIcon = GameObject.Find("musicOffIcon").GetComponent<Image>();
 		this.soundOffIcon = GameObject.Find("soundOffIcon").GetComponent<Image>();
@@ -32,8 +30,7 @@ public class SoundManager : MonoBehaviour
 		// Captured before the first mute call so turning music back on restores the inspector
 		// volume.
 		this.musicFullVolume = this.musicSource.volume;
-		bool flag3 = PlayerPrefs.HasKey("muteSound");
-		if (flag3)
+		if (PlayerPrefs.HasKey("muteSound"))
 		{
 			// The saved mode overrides the default of 2, so the choice survives restarts.
 			this.muteStep = PlayerPrefs.GetInt("muteSound");
@@ -45,8 +42,7 @@ public class SoundManager : MonoBehaviour
 	{
 		// Cycles the mode 2 -> 1 -> 0 -> 2.
 		this.muteStep--;
-		bool flag = this.muteStep < 0;
-		if (flag)
+		if (this.muteStep < 0)
 		{
 			this.muteStep = 2;
 		}
@@ -59,8 +55,7 @@ public class SoundManager : MonoBehaviour
 	/// </summary>
 	private void mute(int step)
 	{
-		bool flag = step < 2;
-		if (flag)
+		if (step < 2)
 		{
 			this.musicSource.volume = 0f;
 		}
@@ -68,8 +63,8 @@ public class SoundManager : MonoBehaviour
 		{
 			this.musicSource.volume = this.musicFullVolume;
 		}
-		this.efxSource.volume = (float)((step < 1) ? 0 : 1);
-		this.efxSingleSource.volume = (float)((step < 1) ? 0 : 1);
+		this.efxSource.volume = (step < 1) ? 0 : 1;
+		this.efxSingleSource.volume = (step < 1) ? 0 : 1;
 		this.soundOffIcon.enabled = (step == 0);
 		this.musicOffIcon.enabled = (step == 1);
 		this.soundOnIcon.enabled = (step == 2);
@@ -80,8 +75,7 @@ public class SoundManager : MonoBehaviour
 	public void PlayMusic(AudioClip clip)
 	{
 		// Passing the clip already assigned leaves it playing rather than restarting it.
-		bool flag = clip != this.musicSource.clip;
-		if (flag)
+		if (clip != this.musicSource.clip)
 		{
 			this.musicSource.clip = clip;
 			this.musicSource.Play();
@@ -108,10 +102,10 @@ public class SoundManager : MonoBehaviour
 	public void RandomizeSfx(params AudioClip[] clips)
 	{
 		// The upper bound is exclusive, so any clip can be picked; at least one clip is needed.
-		int num = UnityEngine.Random.Range(0, clips.Length);
-		float num2 = UnityEngine.Random.Range(this.lowPitchRange, this.highPitchRange);
-		this.efxSource.pitch = num2;
-		this.efxSource.clip = clips[num];
+		int clipIndex = UnityEngine.Random.Range(0, clips.Length);
+		float pitch = UnityEngine.Random.Range(this.lowPitchRange, this.highPitchRange);
+		this.efxSource.pitch = pitch;
+		this.efxSource.clip = clips[clipIndex];
 		this.efxSource.Play();
 	}
 
