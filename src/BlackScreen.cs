@@ -43,7 +43,7 @@ public class BlackScreen : MonoBehaviour
         {
             // Alpha moves by 1/timeToFade per second, so a fade of 0.5 s covers the full 0-1 range
             // in half a second. Clamping makes the exact equality check on the loop end reachable.
-            float alphaToApply = Mathf.Clamp01(currentAlpha + ((float)direction / timeToFade * Time.deltaTime));
+            float alphaToApply = Mathf.Clamp01(currentAlpha + (direction / timeToFade * Time.deltaTime));
             myRenderer.SetAlpha(alphaToApply);
             currentAlpha = myRenderer.GetAlpha();
             yield return null;

@@ -4,19 +4,13 @@ public class Picture : System.IComparable<Picture>
 {
 	public int CompareTo(Picture other)
 	{
-		bool flag = other == null;
-		int result;
-		if (flag)
+		if (other == null)
 		{
-			result = 1;
+			return 1;
 		}
-		else
-		{
-			result = string.CompareOrdinal(key, other.key);
-		}
-		return result;
+		return string.CompareOrdinal(key, other.key);
 	}
 
-	[XmlTextAttribute]
+	[XmlText]
 	public string key;
 }
