@@ -17,19 +17,19 @@ namespace SolvaRel.SimpleFileBrowser.Scripts
 		private void OpenFileBrowser(FileBrowserMode fileBrowserMode)
 		{
 			// Created as a child of this object, so it follows this object's lifetime.
-			GameObject gameObject = Object.Instantiate<GameObject>(this.FileBrowserPrefab, base.transform);
-			gameObject.name = "FileBrowser";
-			FileBrowser component = gameObject.GetComponent<FileBrowser>();
-			component.SetupFileBrowser(ViewMode.Landscape, "", "Canvas");
+			GameObject fileBrowserObject = Instantiate(this.FileBrowserPrefab, this.transform);
+			fileBrowserObject.name = "FileBrowser";
+			FileBrowser fileBrowser = fileBrowserObject.GetComponent<FileBrowser>();
+			fileBrowser.SetupFileBrowser(ViewMode.Landscape, "", "Canvas");
 			// Only png, jpg and jpeg files are offered for selection.
-			component.OpenFilePanel(new string[]
+			fileBrowser.OpenFilePanel(new string[]
 			{
 				"png",
 				"jpg",
 				"jpeg"
 			});
 			// The selected path is only written to the log.
-			component.OnFileSelect += this.LoadFileUsingPath;
+			fileBrowser.OnFileSelect += this.LoadFileUsingPath;
 		}
 
 		private void LoadFileUsingPath(string path)
