@@ -244,19 +244,19 @@ public class GameManager : MonoBehaviour {
 		foreach(Theme theme in themes)
 			addThemeMenuBtn(theme);
 		
-		foreach(Sprite sprit in cardBacks){
-			GameObject goxxx = (GameObject)Instantiate(Resources.Load("Prefabs/toggle"));
-			goxxx.transform.SetParent(cardBackPanel.transform);
-			goxxx.transform.localScale = Vector3.one;
+		foreach(Sprite sprite in cardBacks){
+			GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/toggle"));
+			go.transform.SetParent(cardBackPanel.transform);
+			go.transform.localScale = Vector3.one;
 			
-			Toggle toggle = goxxx.GetComponent<Toggle>();
-			toggle.name = sprit.name;
+			Toggle toggle = go.GetComponent<Toggle>();
+			toggle.name = sprite.name;
 			toggle.group = cardBackTG;
 			toggle.onValueChanged.AddListener((bool a) => setCardBack(toggle.name));
 			
 			foreach(Image i in toggle.GetComponentsInChildren<Image>()){
 				if(i.name == "Image")
-					i.overrideSprite = sprit;
+					i.overrideSprite = sprite;
 			}
 		}
 		
