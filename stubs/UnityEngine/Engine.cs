@@ -104,7 +104,8 @@ namespace UnityEngine
 		static void resume(Func<Routine, bool> ready)
 		{
 			foreach (Routine r in routines.Where(ready).ToList())
-				advance(r);
+				if (routines.Contains(r))
+					advance(r);
 		}
 	}
 
